@@ -1,0 +1,9 @@
+namespace VPlusMilestoneImp
+{
+    /// <summary>
+    /// Has no members, so it carries no state or behaviour of its own.
+    /// </summary>
+    public class ModuleMarker
+    {
+    }
+}
