@@ -315,9 +315,9 @@ namespace VideoPlusStubImp
 
         public void StopRecording(string camera)
         {
-            // The camera id is mapped to an SDK channel as id + 1 + MAX_ANALOG_CHANNUM.
+            // The camera id is the SDK channel, as in the status keys and the video panel.
             // Convert.ToInt16 throws on non-numeric input or values outside the Int16 range.
-            int channelID = (int)(Convert.ToInt16(camera) + 1 + CHCNetSDK.MAX_ANALOG_CHANNUM);
+            int channelID = (int)Convert.ToInt16(camera);
             var wintype = 0;
             bool bSuccess = false;
 
@@ -328,7 +328,7 @@ namespace VideoPlusStubImp
         public void StartRecording(string camera)
         {
             // The channel mapping must match StopRecording.
-            int channelID = (int)(Convert.ToInt16(camera) + 1 + CHCNetSDK.MAX_ANALOG_CHANNUM);
+            int channelID = (int)Convert.ToInt16(camera);
             var wintype = 0;
             bool bSuccess = false;
 

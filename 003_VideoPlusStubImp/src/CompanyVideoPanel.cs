@@ -490,6 +490,7 @@ namespace VideoPlusStubImp
 
                         // Gives the data callback up to 2 seconds to see its first frames before
                         // the timer and overlay are attached. On timeout it carries on anyway.
+                        myStreammode = StreamMode.Playback;
                         myEvent.WaitOne(2000);
 
                         if (operationSuccess == false)
