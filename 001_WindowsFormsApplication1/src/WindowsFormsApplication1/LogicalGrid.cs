@@ -14,6 +14,7 @@ using ConfigView.LogicalViewLogic;
 using System.ComponentModel;
 using Telerik.WinControls.Data;
 using Database;
+using DebuggerSupport;
 
 namespace WindowsFormsApplication1
 {
@@ -52,6 +53,7 @@ namespace WindowsFormsApplication1
             // Without it, the cast in OnMouseMove fails.
             grid.Tag = this; //so we got direct handle to back obje
             _myRadGridView = grid;
+            _myRadGridView.CurrentRowChanged += _myRadGridView_CurrentRowChanged;
             Father = father;
             // This replaces the process-wide provider, so every RadGridView uses it from now on,
             // not only this grid.
@@ -424,9 +426,9 @@ namespace WindowsFormsApplication1
             string theStatus = "";
             try
             {
-                // The status is empty when the row has no State value. Alarm rows always carry
-                // "Active" or "Acknowledge" text here.
-                if (currentRow != null && currentRow.Cells["State"].Value != null)
+                // The status is empty when the row has no State cell or value. Alarm rows always
+                // carry "Active" or "Acknowledge" text here.
+                if (currentRow != null && currentRow.Cells["State"] != null && currentRow.Cells["State"].Value != null)
                 {
                     theStatus = currentRow.Cells["State"].Value.ToString();
                 }
@@ -808,7 +810,7 @@ namespace WindowsFormsApplication1
             && _myRadGridView.RowCount > 0)
             {
                 InputName = _myRadGridView.CurrentRow.Cells["Input"].Value.ToString();
-                inputID = Convert.ToInt16(_myRadGridView.CurrentRow.Cells["Inputid"].Value);
+                inputID = Convert.ToInt16(_myRadGridView.CurrentRow.Cells["InputID"].Value);
                 alarmType = _myRadGridView.CurrentRow.Cells["Alarm"].Value.ToString();
                 // The row holds the raw Acknowledged byte. Only 1 counts as acknowledged here.
                 acknowledged = Convert.ToByte(_myRadGridView.CurrentRow.Cells["Acknowledged"].Value) ==

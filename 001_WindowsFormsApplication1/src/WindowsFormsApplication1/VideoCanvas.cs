@@ -8,14 +8,7 @@ using System.Net.Sockets ;
 using System.Runtime.InteropServices;
 using Database;
 using System.Diagnostics;
-using Idis.Control;
-using Interop.CLIENTCOMPONENTLib;
-using Media.Primary.VideoControl;
 
-using DocProps = DocumentProperties;
-using DocPropsConst = DocumentProperties.DocumentPropertiesConst;
-using DVRIP_CamControl;
-using previewdll;
 
 namespace WindowsFormsApplication1
 {
@@ -72,7 +65,7 @@ namespace WindowsFormsApplication1
 
         private Dictionary<short, Layout> Layouts;
 
-        public DocumentTask fatherDocumentTask;
+        public DocumentTask.DocumentTask fatherDocumentTask;
 
         private TilePanel selectedTile;
         private Guid myID;
@@ -186,7 +179,7 @@ namespace WindowsFormsApplication1
         /// Initializes a new instance of the <see cref="VideoCanvas"/> class.
         /// </summary>
         /// <param name="father">The father.</param>
-        public VideoCanvas(DocumentTask father)
+        public VideoCanvas(DocumentTask.DocumentTask father)
         {
             this.fatherDocumentTask = father;
 
