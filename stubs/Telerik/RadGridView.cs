@@ -183,6 +183,7 @@ namespace Telerik.WinControls.UI
             var row = CurrentRow;
             if (quiet || row == reported) return;
             reported = row;
+            if (row?.Row != null) row.Row.Selected = true;
             CurrentRowChanged?.Invoke(this, new CurrentRowChangedEventArgs(row));
         }
 

@@ -93,6 +93,15 @@ namespace DocumentTask
             return new Button { Text = MainForm.lang.GetString(key), AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink };
         }
 
+        private static ComboBox EnumCombo(Enum value)
+        {
+            ComboBox combo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 90 };
+            foreach (object item in Enum.GetValues(value.GetType()))
+                combo.Items.Add(item);
+            combo.SelectedItem = value;
+            return combo;
+        }
+
         private void BuildDashboard()
         {
             for (short view = 1; view <= 4; view++)
@@ -116,22 +125,15 @@ namespace DocumentTask
                 Action move = moves[i];
                 AddControl(NewButton(ptz[i]), delegate { move(); }, true);
             }
-            presetsCombo = (ComboBox)AddControl(new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 110, DisplayMember = "Value", ValueMember = "Key" },
+            presetsCombo = (ComboBox)AddControl(new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 110, DisplayMember = "Value" },
                 delegate { if (presetsCombo.SelectedItem != null) myVideoCanvas.GotoPreset(((KeyValuePair<string, string>)presetsCombo.SelectedItem).Key); }, true);
             AddControl(NewButton("Snapshot"), delegate { myVideoCanvas.Snapshot(); }, true);
             muteCheck = (CheckBox)AddControl(new CheckBox { Text = MainForm.lang.GetString("Mute"), AutoSize = true, Checked = true }, delegate { myVideoCanvas.Mute(muteCheck.Checked); }, true);
             AddControl(new TrackBar { Minimum = 0, Maximum = 100, Value = 100, Width = 100, TickStyle = TickStyle.None }, delegate (object s, EventArgs e) { myVideoCanvas.SetVolume(((TrackBar)s).Value); }, true);
-            ComboBox eventMode = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 90, DataSource = Enum.GetValues(typeof(VideoCanvas.DisplayEventModeType)) };
+            ComboBox eventMode = EnumCombo(myVideoCanvas.DisplayEventMode);
             AddControl(eventMode, delegate { myVideoCanvas.DisplayEventMode = (VideoCanvas.DisplayEventModeType)eventMode.SelectedItem; }, false);
-            ComboBox photoMode = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 90, DataSource = Enum.GetValues(typeof(VideoCanvas.DisplayPhotoModeType)) };
+            ComboBox photoMode = EnumCombo(myVideoCanvas.DisplayPhotoMode);
             AddControl(photoMode, delegate { myVideoCanvas.DisplayPhotoMode = (VideoCanvas.DisplayPhotoModeType)photoMode.SelectedItem; }, false);
-            HandleCreated += delegate
-            {
-                updatingDashboard = true;
-                eventMode.SelectedItem = myVideoCanvas.DisplayEventMode;
-                photoMode.SelectedItem = myVideoCanvas.DisplayPhotoMode;
-                updatingDashboard = false;
-            };
             AddControl(new CheckBox { Text = MainForm.lang.GetString("Filter with video"), AutoSize = true }, delegate (object s, EventArgs e) { myLogicalGrid.FilterWithVideo = ((CheckBox)s).Checked; }, false);
             AddControl(NewButton("Clear events"), delegate { myLogicalGrid.ClearEvents(); }, false);
         }
@@ -154,12 +156,11 @@ namespace DocumentTask
             foreach (Control c in tileControls)
                 c.Enabled = hasCamera;
             updatingDashboard = true;
-            presetsCombo.DataSource = null;
+            presetsCombo.Items.Clear();
             if (hasCamera && myProvider.HasPresets(tile.CurrentCameraID))
             {
-                presetsCombo.DataSource = new List<KeyValuePair<string, string>>(myProvider.GetCameraPresets(tile.CurrentCameraID));
-                presetsCombo.DisplayMember = "Value";
-                presetsCombo.SelectedIndex = -1;
+                foreach (KeyValuePair<string, string> preset in myProvider.GetCameraPresets(tile.CurrentCameraID))
+                    presetsCombo.Items.Add(preset);
             }
             presetsCombo.Enabled = presetsCombo.Items.Count > 0;
             updatingDashboard = false;
