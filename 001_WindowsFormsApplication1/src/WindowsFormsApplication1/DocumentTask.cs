@@ -25,7 +25,6 @@ namespace DocumentTask
         private FlowLayoutPanel dashboard;
         private Timer refreshTimer;
         private List<Control> tileControls = new List<Control>();
-        private FormWindowState stateBeforeFullScreen;
         private bool updatingDashboard;
 
         public DocumentTask(DocumentType docType, INVRProvider provider)
@@ -180,6 +179,8 @@ namespace DocumentTask
                     myVideoCanvas.ResizeIfNeeded();
                     tile = myVideoCanvas.GetOldsetTile();
                 }
+                else
+                    tile.LastViewDate = DateTime.Now;    // so GetOldsetTile does not hand it out again
                 firstTile = null;
                 panels.Add(new KeyValuePair<TilePanel, EventFields>(tile, fields.ForCamera(camera)));
             }
@@ -220,21 +221,22 @@ namespace DocumentTask
                 newest.IsCurrent = true;
         }
 
+        /// <summary>
+        /// Full screen fills the maximised, borderless main window with this document's canvas alone.
+        /// </summary>
         private void myVideoCanvas_FullScreen(object e, bool isFullScreen)
         {
             split.Panel1Collapsed = isFullScreen;
             dashboard.Visible = !isFullScreen;
             if (MdiParent != null)
-                MdiParent.FormBorderStyle = isFullScreen ? FormBorderStyle.None : FormBorderStyle.Sizable;
-            if (isFullScreen)
             {
-                stateBeforeFullScreen = WindowState;
-                WindowState = FormWindowState.Maximized;
-                if (MdiParent != null)
-                    MdiParent.WindowState = FormWindowState.Maximized;
+                MdiParent.FormBorderStyle = isFullScreen ? FormBorderStyle.None : FormBorderStyle.Sizable;
+                MdiParent.WindowState = isFullScreen ? FormWindowState.Maximized : FormWindowState.Normal;
             }
-            else
-                WindowState = stateBeforeFullScreen;
+            Dock = isFullScreen ? DockStyle.Fill : DockStyle.None;
+            BringToFront();
+            if (!isFullScreen && MdiParent != null)
+                MdiParent.LayoutMdi(MdiLayout.TileVertical);
         }
     }
 
