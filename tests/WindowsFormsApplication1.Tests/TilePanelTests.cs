@@ -104,7 +104,7 @@ namespace WindowsFormsApplication1.Tests
             canvas.DisplayEvent(new List<KeyValuePair<TilePanel, EventFields>> { new KeyValuePair<TilePanel, EventFields>(Tile(t), f) });
         }
 
-        static void Raise(Control c, string method, EventArgs e) =>
+        internal static void Raise(Control c, string method, EventArgs e) =>
             typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { e.GetType() }, null).Invoke(c, new object[] { e });
 
         void Select(int t) => Raise((Control)Viewer(t) ?? Video(t), "OnClick", EventArgs.Empty);
@@ -122,7 +122,7 @@ namespace WindowsFormsApplication1.Tests
             return item;
         }
 
-        static bool Until(Func<bool> condition, int ms = 5000)
+        internal static bool Until(Func<bool> condition, int ms = 5000)
         {
             var watch = Stopwatch.StartNew();
             while (!condition() && watch.ElapsedMilliseconds < ms)

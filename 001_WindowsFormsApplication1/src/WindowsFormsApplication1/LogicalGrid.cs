@@ -774,7 +774,7 @@ namespace WindowsFormsApplication1
 
                             // The query is ordered by date, so the highest LogId is tracked rather
                             // than the last one read.
-                            _LastReadLogID = rdr.GetInt32(0);
+                            _LastReadLogID = Math.Max(rdr.GetInt32(0), _LastReadLogID);
                             if (fromLast)
                             {
                                 EventFields fields = new EventFields();
