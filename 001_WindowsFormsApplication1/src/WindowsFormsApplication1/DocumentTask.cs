@@ -237,6 +237,8 @@ namespace DocumentTask
             BringToFront();
             if (!isFullScreen && MdiParent != null)
                 MdiParent.LayoutMdi(MdiLayout.TileVertical);
+            PerformLayout();
+            myVideoCanvas.RedrawTiles();
         }
     }
 
