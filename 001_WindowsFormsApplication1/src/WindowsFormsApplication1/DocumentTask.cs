@@ -25,7 +25,6 @@ namespace DocumentTask
         private FlowLayoutPanel dashboard;
         private Timer refreshTimer;
         private List<Control> tileControls = new List<Control>();
-        private bool updatingDashboard;
 
         public DocumentTask(DocumentType docType, INVRProvider provider)
         {
@@ -70,17 +69,14 @@ namespace DocumentTask
 
         private Control AddControl(Control c, EventHandler action, bool forTile)
         {
-            if (action != null)
-            {
-                if (c is ComboBox)
-                    ((ComboBox)c).SelectedIndexChanged += delegate (object s, EventArgs e) { if (!updatingDashboard) action(s, e); };
-                else if (c is CheckBox)
-                    ((CheckBox)c).CheckedChanged += delegate (object s, EventArgs e) { if (!updatingDashboard) action(s, e); };
-                else if (c is TrackBar)
-                    ((TrackBar)c).ValueChanged += action;
-                else
-                    c.Click += action;
-            }
+            if (c is ComboBox)
+                ((ComboBox)c).SelectedIndexChanged += action;
+            else if (c is CheckBox)
+                ((CheckBox)c).CheckedChanged += action;
+            else if (c is TrackBar)
+                ((TrackBar)c).ValueChanged += action;
+            else
+                c.Click += action;
             if (forTile)
                 tileControls.Add(c);
             dashboard.Controls.Add(c);
@@ -154,7 +150,6 @@ namespace DocumentTask
             bool hasCamera = tile != null && tile.TileMode != TilePanel.TileModeType.Empty && tile.CurrentCameraID != "";
             foreach (Control c in tileControls)
                 c.Enabled = hasCamera;
-            updatingDashboard = true;
             presetsCombo.Items.Clear();
             if (hasCamera && myProvider.HasPresets(tile.CurrentCameraID))
             {
@@ -162,7 +157,6 @@ namespace DocumentTask
                     presetsCombo.Items.Add(preset);
             }
             presetsCombo.Enabled = presetsCombo.Items.Count > 0;
-            updatingDashboard = false;
         }
 
         /// <summary>
