@@ -72,7 +72,7 @@ namespace VidSettingEdit.Tests
                     }
                     else if (d is FormEdit)
                     {
-                        shown.Add(d.Text);
+                        shown.Add(d.Text + "|" + Get<Label>(d, "lblKey").Text + "|" + Get<Label>(d, "lblValue").Text);
                         Get<TextBox>(d, "txtValue").Text = newVal;
                         Get<Button>(d, newVal == null ? "btnCancel" : "btnOk").PerformClick();
                     }
@@ -104,7 +104,7 @@ namespace VidSettingEdit.Tests
         {
             Open();
             Answer(DialogResult.OK, () => Click(0, 1), "y");
-            Assert.Equal(new[] { "Edit Value" }, shown);
+            Assert.Equal(new[] { "Edit Value|Key|Value" }, shown);
             Assert.Equal("y", Grid.Rows[1].Cells[2].Value);
             Answer(DialogResult.OK, () => Get<Button>(f, "btnSave").PerformClick());
             Assert.Equal("|Saved !", shown.Last());
@@ -153,6 +153,8 @@ namespace VidSettingEdit.Tests
 
             File.WriteAllLines("VidSettingEditXX.ini", new[] { "captionsave=Speichern", "fontsize=12", "TCPAddress=Adresse" });
             Config($"<Param Name=\"TCPAddress\" Value=\"1\"/><Param Name=\"AccessControlDirPath\" Value=\"{dir}/{folder}\"/>");
+            foreach (string caption in new[] { "CaptionForKey", "CaptionForValue", "CaptionForEditValue" })
+                typeof(Form1).GetProperty(caption, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);    // as in a new process
             Answer(DialogResult.OK, Open);
             var save = Get<Button>(f, "btnSave");
             if (error != null)
@@ -168,6 +170,8 @@ namespace VidSettingEdit.Tests
             Assert.Equal(12f, Grid.DefaultCellStyle.Font.Size);
             Click(1, 0);
             Assert.Equal("Adresse", Descr);
+            Answer(DialogResult.OK, () => Click(0, 0));
+            Assert.Equal(new[] { "Edit Value|Key|Value" }, shown);    // the file has no captions: Form1's defaults
         }
 
         [Fact]

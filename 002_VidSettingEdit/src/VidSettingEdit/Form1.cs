@@ -126,18 +126,14 @@ namespace VidSettingEdit
                 captionNeedRestart = _dictDescrLow["captionneedrestart"];
             }
 
-            // The static caption properties are set only when the file has the key, so otherwise
-            // they stay null.
             if (_dictDescrLow.ContainsKey("captionkey"))
             {
                 captionKey = _dictDescrLow["captionkey"];
-                CaptionForKey = captionKey;
             }
 
             if (_dictDescrLow.ContainsKey("captionvalue"))
             {
                 captionValue = _dictDescrLow["captionvalue"];
-                CaptionForValue = captionValue;
             }
 
             if (_dictDescrLow.ContainsKey("captionedit"))
@@ -153,9 +149,11 @@ namespace VidSettingEdit
             if (_dictDescrLow.ContainsKey("captioneditvalue"))
             {
                 captionEditValue = _dictDescrLow["captioneditvalue"];
-                CaptionForEditValue = captionEditValue;
             }
 
+            CaptionForKey = captionKey;
+            CaptionForValue = captionValue;
+            CaptionForEditValue = captionEditValue;
             lblDescr.Text = captionDescription;
             btnSave.Text = captionSave;
             if (_dictDescrLow.ContainsKey("fontsize"))
