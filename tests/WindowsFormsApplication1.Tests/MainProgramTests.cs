@@ -355,11 +355,18 @@ namespace WindowsFormsApplication1.Tests
             Click(0, "Live");
             p = Player("1");
             Assert.True(p.Live);
+            Assert.True(TilePanelTests.Until(() => p.Frame?.GetPixel(9, p.Frame.Height - 10).R > 200));    // status overlay
             Click(0, "PTZ Up");
             Assert.Equal(CHCNetSDK.TILT_UP, p.Ptz);
             D(0).presetsCombo.SelectedIndex = 4;
             Assert.Equal(5u, p.Preset);
             Click(0, "Mute");
+            Assert.True(p.Sound);
+            var mute = (CheckBox)Find(0, "Mute");
+            TilePanelTests.Raise(Tile(0, 0), "OnClick", EventArgs.Empty);
+            Assert.True(mute.Checked);
+            TilePanelTests.Raise(Tile(0, 1), "OnClick", EventArgs.Empty);
+            Assert.False(mute.Checked);
             Assert.True(p.Sound);
             string[] before = Directory.Exists("Snapshots") ? Directory.GetFiles("Snapshots") : new string[0];
             Click(0, "Snapshot");

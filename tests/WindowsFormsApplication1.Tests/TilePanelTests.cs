@@ -93,6 +93,7 @@ namespace WindowsFormsApplication1.Tests
         Bitmap Shown(int t) => milestone ? Viewer(t).GetCurrentDisplayedImageAsBitmap() : Player(t)?.Frame;
         double Speed(int t) => milestone ? Controller(t).Speed : (Player(t).Reverse ? -1 : 1) * Player(t).Speed;
         bool Muted(int t) => milestone ? Video(t).Controls.OfType<AudioPlayerControl>().Single().Mute : !Player(t).Sound;
+        Color Link(int t) { Bitmap s = Shown(t); return s == null ? Color.Empty : s.GetPixel(9, s.Height - 10); }
         DateTime Recorded => milestone ? new DateTime(2024, 3, 1, 8, 0, 30, DateTimeKind.Utc).ToLocalTime() : new DateTime(2024, 5, 1, 10, 0, 0);
 
         /// <summary>Shows an event on a tile the way MainForm does.</summary>
@@ -180,6 +181,7 @@ namespace WindowsFormsApplication1.Tests
             Show(2, "3", EventType.Access, at);
             Assert.True(Player(2).Live);
             Assert.Equal(Mode.Live, Tile(2).TileMode);
+            Assert.True(Until(() => Link(2).R > 200 && Link(2).G < 50));    // status overlay: analog cameras are not polled
         }
 
         [Theory]
@@ -246,11 +248,14 @@ namespace WindowsFormsApplication1.Tests
         public void SelectedTileStepsSequencesAndMovesPtzOnMilestone()
         {
             Open("Milestone");
-            Show(0, Entrance, EventType.Access, Recorded);
+            Menu(0, "Cameras", "Yard").PerformClick();
+            Show(0, Entrance, EventType.Access, Recorded);    // Yard is closed first, so its 09:00 sequence is not stepped to
             Select(0);
             Assert.Equal(Mode.Playback, Tile(0).TileMode);
             canvas.PreviousSequence();
             Assert.InRange((Controller(0).Time - new DateTime(2024, 3, 1, 8, 0, 0, DateTimeKind.Utc)).TotalSeconds, 0, 5);
+            canvas.NextSequence();
+            Assert.InRange((Controller(0).Time - new DateTime(2024, 3, 1, 8, 10, 0, DateTimeKind.Utc)).TotalSeconds, 0, 5);
             canvas.NextSequence();
             Assert.InRange((Controller(0).Time - new DateTime(2024, 3, 1, 8, 10, 0, DateTimeKind.Utc)).TotalSeconds, 0, 5);
             canvas.PTZ_Right();
@@ -310,15 +315,14 @@ namespace WindowsFormsApplication1.Tests
         {
             Open(company);
             Show(0, camera, EventType.Live);
-            Func<Color> link = () => { Bitmap s = Shown(0); return s == null ? Color.Empty : s.GetPixel(9, s.Height - 10); };
-            Assert.True(Until(() => link().G > 150 && link().R < 100));
+            Assert.True(Until(() => Link(0).G > 150 && Link(0).R < 100));
             if (milestone)
                 SimulatedSite.SetDeviceStatus(new Guid(camera), DeviceStatus.CameraNotResponding);
             else
                 CHCNetSDK.SignalState[32] = 1;
             Assert.True(Until(() => changed.Contains(camera)));
             canvas.RefreshIO(changed.ToList());
-            Assert.True(Until(() => link().R > 200 && link().G < 50));
+            Assert.True(Until(() => Link(0).R > 200 && Link(0).G < 50));
         }
 
         [Fact]

@@ -106,7 +106,7 @@ namespace DocumentTask
             }
             AddControl(NewButton("Clear layout"), delegate { myVideoCanvas.ClearLayout(); }, false);
             AddControl(new CheckBox { Text = MainForm.lang.GetString("Auto resize"), AutoSize = true }, delegate (object s, EventArgs e) { myVideoCanvas.AutoResize = ((CheckBox)s).Checked; }, false);
-            AddControl(NewButton("Live"), delegate { myVideoCanvas.LiveSelected(); }, true);
+            AddControl(NewButton("Live"), delegate { myVideoCanvas.LiveSelected(); myVideoCanvas.RefreshTilesOverlay(); }, true);
             AddControl(NewButton("Play"), delegate { myVideoCanvas.PlaybackSelected(); }, true);
             AddControl(NewButton("Pause"), delegate { myVideoCanvas.PauseSelected(); }, true);
             AddControl(NewButton("Rewind"), delegate { myVideoCanvas.Rewind(); }, true);
@@ -123,7 +123,12 @@ namespace DocumentTask
             presetsCombo = (ComboBox)AddControl(new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 110, DisplayMember = "Value" },
                 delegate { if (presetsCombo.SelectedItem != null) myVideoCanvas.GotoPreset(((KeyValuePair<string, string>)presetsCombo.SelectedItem).Key); }, true);
             AddControl(NewButton("Snapshot"), delegate { myVideoCanvas.Snapshot(); }, true);
-            muteCheck = (CheckBox)AddControl(new CheckBox { Text = MainForm.lang.GetString("Mute"), AutoSize = true, Checked = true }, delegate { myVideoCanvas.Mute(muteCheck.Checked); }, true);
+            muteCheck = (CheckBox)AddControl(new CheckBox { Text = MainForm.lang.GetString("Mute"), AutoSize = true, Checked = true }, delegate
+            {
+                // Differs from the tile's choice only when the user clicks; FullDashboardUpdate sets it equal.
+                if (muteCheck.Checked != myVideoCanvas.GetSelectedTile()?.userMute)
+                    myVideoCanvas.Mute(muteCheck.Checked);
+            }, true);
             AddControl(new TrackBar { Minimum = 0, Maximum = 100, Value = 100, Width = 100, TickStyle = TickStyle.None }, delegate (object s, EventArgs e) { myVideoCanvas.SetVolume(((TrackBar)s).Value); }, true);
             ComboBox eventMode = EnumCombo(myVideoCanvas.DisplayEventMode);
             AddControl(eventMode, delegate { myVideoCanvas.DisplayEventMode = (VideoCanvas.DisplayEventModeType)eventMode.SelectedItem; }, false);
@@ -142,11 +147,13 @@ namespace DocumentTask
         }
 
         /// <summary>
-        /// Refreshes the dashboard for the selected tile: which actions apply and its presets.
+        /// Refreshes the dashboard for the selected tile: which actions apply, its presets and its mute choice.
         /// </summary>
         public void FullDashboardUpdate()
         {
             TilePanel tile = myVideoCanvas.GetSelectedTile();
+            if (tile != null)
+                muteCheck.Checked = tile.userMute;
             bool hasCamera = tile != null && tile.TileMode != TilePanel.TileModeType.Empty && tile.CurrentCameraID != "";
             foreach (Control c in tileControls)
                 c.Enabled = hasCamera;

@@ -42,7 +42,7 @@ namespace WindowsFormsApplication1
         private TileModeType tileMode = TileModeType.Empty;
         private VideoCanvas.DisplayPhotoModeType photoMode = VideoCanvas.DisplayPhotoModeType.Overlay;
         private bool selected;
-        private bool userMute = true;
+        public bool userMute = true;
         private double speed;
         private int direction;   // 1 forward, -1 rewind, 0 neither
 
@@ -142,7 +142,7 @@ namespace WindowsFormsApplication1
         }
 
         /// <summary>
-        /// Generates the panel on first use and assigns it the camera.
+        /// Generates the panel on first use, closes the camera it shows and assigns it the new one.
         /// </summary>
         private void AssignCamera(string cameraID)
         {
@@ -157,6 +157,7 @@ namespace WindowsFormsApplication1
                 panel.EndOfRecording += (s, e) => BeginInvoke((MethodInvoker)(() => TileMode = TileModeType.Snapshot));
             }
             panel.RemoveOverlays();
+            Run(p => p.Close());
             CurrentCameraID = cameraID;
             panel.AssignCamera(cameraID);
             LastViewDate = DateTime.Now;
@@ -201,6 +202,7 @@ namespace WindowsFormsApplication1
                     break;
                 default:
                     panel.Live();
+                    AddIOOverlay();
                     break;
             }
             TileMode = DisplayEventMode;
