@@ -384,6 +384,7 @@ namespace WindowsFormsApplication1.Tests
             Assert.Equal("33", Tile(0, 4).CurrentCameraID);
             Click(0, "Clear layout");
             Assert.All(Tiles(0), t => Assert.Equal(Mode.Empty, t.TileMode));
+            Assert.Same(Tile(0, 0), canvas.GetSelectedTile());
             Assert.Empty(CHCNetSDK.Players);
 
             Func<string, ToolStripItem> menu = text => { Tile(0, 0).PrepareContextMenu(null); return Tile(0, 0).ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == text); };

@@ -547,10 +547,11 @@ namespace WindowsFormsApplication1
                 _myRadGridView.Update();
                 ComponentResourceManager resources = new ComponentResourceManager(typeof(DocumentTask.DocumentTask));
 
+                DBReader rdr = null;
                 try
                 {
                     DBCommand command = myDB.CreateCommand(sqlQuery);
-                    var rdr = command.ExecuteReader();
+                    rdr = command.ExecuteReader();
 
                     var imageActive = (Image)resources.GetObject("Alarm active");
                     var imageAcknowledge = (Image)resources.GetObject("Alarm acknoledged");
@@ -623,6 +624,8 @@ namespace WindowsFormsApplication1
                 }
                 catch (Exception ex)
                 {
+                    if (rdr != null)
+                        rdr.Close();
                     System.Windows.Forms.MessageBox.Show(ex.Message);
                 }
                 populatingGrid = false;
@@ -692,11 +695,12 @@ namespace WindowsFormsApplication1
             // then decides how they are shown.
             sqlCommand += " order by EventDate desc";
 
+            DBReader rdr = null;
             try
             {
                 DBCommand command = myDB.CreateCommand(sqlCommand);
                 log.Debug(" PopulateMonitoringGrid:: SQL: " + sqlCommand);
-                var rdr = command.ExecuteReader();
+                rdr = command.ExecuteReader();
                 if (rdr != null)
                 {
                     if (rdr.HasRows())
@@ -721,6 +725,7 @@ namespace WindowsFormsApplication1
                                     // 50 high rows.
                                     myPhoto = bitmap.GetThumbnailImage(40, 45, callb
                                     , IntPtr.Zero);
+                                    bitmap.Dispose();
                                 }
                                 else
                                 {
@@ -794,6 +799,8 @@ namespace WindowsFormsApplication1
             }
             catch (Exception ex)
             {
+                if (rdr != null)
+                    rdr.Close();
                 MessageBox.Show("PopulateMonitoringGrid:" + ex.Message);
             }
         }

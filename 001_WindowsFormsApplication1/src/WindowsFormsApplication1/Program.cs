@@ -214,7 +214,7 @@ namespace WindowsFormsApplication1
             foreach (XElement param in paramsList)
             {
                 // Names are lowercased so lookups ignore the casing used in the XML.
-                String paramName = param.Attribute("Name").Value.ToLower();
+                String paramName = ((string)param.Attribute("Name") ?? "").ToLower();
                 String paramValue;
 
                 // A missing Value becomes "", which for CompanyName means no provider is loaded.

@@ -542,6 +542,8 @@ void t_TileSelected(object sender, EventArgs e)
             this.SwitchLayout(CurrentView, CurrentView);
             if (this.selectedTile != null)
             {
+                // The selected tile was removed with the others; its place goes to the new tile.
+                this.selectedTile = (TilePanel)this.Controls[this.selectedTile.id];
                 this.selectedTile.TileMode = TilePanel.TileModeType.Empty;
                 this.selectedTile.BackColor = Color.Black;
             }
