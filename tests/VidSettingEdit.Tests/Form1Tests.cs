@@ -141,8 +141,9 @@ namespace VidSettingEdit.Tests
         [Theory]
         [InlineData("missing", null, "Folder not found: {0}missing")]
         [InlineData("am5", null, "File not found: {0}am5/site.ini")]
-        [InlineData("am5", "Language=XX", null)]
-        public void AccessControlDirPathPicksLanguageFileOrReports(string folder, string ini, string error)
+        [InlineData("am5", "Language=XX", null, "Adresse")]
+        [InlineData("am5", "Language=YY", null, "Address of the video server.")]    // no such file: the English one
+        public void AccessControlDirPathPicksLanguageFileOrReports(string folder, string ini, string error, string descr = null)
         {
             Directory.CreateDirectory("am5");
             File.WriteAllText("am5/site.nam", "");
@@ -166,10 +167,12 @@ namespace VidSettingEdit.Tests
             }
 
             Assert.Empty(shown);
+            Click(1, 0);
+            Assert.Equal(descr, Descr);
+            if (descr != "Adresse")
+                return;
             Assert.Equal("Speichern", save.Text);
             Assert.Equal(12f, Grid.DefaultCellStyle.Font.Size);
-            Click(1, 0);
-            Assert.Equal("Adresse", Descr);
             Answer(DialogResult.OK, () => Click(0, 0));
             Assert.Equal(new[] { "Edit Value|Key|Value" }, shown);    // the file has no captions: Form1's defaults
         }

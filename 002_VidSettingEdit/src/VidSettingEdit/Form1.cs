@@ -68,9 +68,9 @@ namespace VidSettingEdit
                     Dictionary<string, string> iniMap = IniFile.ReadIni(iniName1);
                     // The indexer throws KeyNotFoundException if the .ini has no Language entry.
                     string langCode = iniMap["Language"];
-                    // The language-specific file is chosen only when the English file is present;
-                    // the language file's existence is not checked before ReadIni reads it.
-                    if (File.Exists(descriptionsIniFile))
+                    // The language-specific file is chosen only when it is present; otherwise the
+                    // English file is read.
+                    if (File.Exists(string.Format(@"VidSettingEdit{0}.ini", langCode)))
                     {
                         descriptionsIniFile = string.Format(@"VidSettingEdit{0}.ini", langCode);
                     }
