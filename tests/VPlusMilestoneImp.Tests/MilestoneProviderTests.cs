@@ -99,10 +99,10 @@ namespace VPlusMilestoneImp.Tests
             Assert.Equal(Mode.ClientLive, controller.Mode);
 
             var start = new DateTime(2024, 3, 1, 8, 0, 30, DateTimeKind.Utc);
-            panel.Playback(start, 1.0);
+            panel.Playback(start, 2.0);
             Thread.Sleep(20);
             Assert.Equal(Mode.ClientPlayback, controller.Mode);
-            Assert.Equal(1.0, controller.Speed);
+            Assert.Equal(2.0, controller.Speed);
             Assert.True(controller.Time > start);
             panel.Rewind(4.0);
             Assert.Equal(-4.0, controller.Speed);
@@ -140,6 +140,7 @@ namespace VPlusMilestoneImp.Tests
             Assert.Equal(0.5, audio.Volume);
 
             panel.AssignCamera(Lobby);
+            Assert.True(viewer.IsDisposed && audio.IsDisposed && !audio.Connected);
             Assert.Empty(container.Controls.OfType<AudioPlayerControl>());
             Assert.False(panel.HasSequence(start));
             Assert.Empty(boxes);

@@ -72,6 +72,17 @@ namespace VPlusMilestoneImp
         public void AssignCamera(string CameraName)
         {
             Debugger.OutputDebugStringVarArg("MileStonePL::AssignCamera\n", new object[0]);
+            // The previous viewer and audio control are closed and disposed before they are replaced.
+            this.Close();
+            if (this._imageViewerControl1 != null)
+            {
+                this._imageViewerControl1.Dispose();
+            }
+            if (this._audioPlayerControl != null)
+            {
+                this._audioPlayerControl.Dispose();
+                this._audioPlayerControl = null;
+            }
             this._imageViewerControl1 = ClientControl.Instance.GenerateImageViewerControl();
             try
             {
@@ -204,6 +215,7 @@ namespace VPlusMilestoneImp
                 {
                     log.Debug("MilestonePL::SnapShot::Before Save at:" + fullFilenamePath);
                     snapshotBitmap.Save(fullFilenamePath);
+                    snapshotBitmap.Dispose();
                     flag = true;
                 }
                 else
@@ -325,7 +337,7 @@ namespace VPlusMilestoneImp
             EnvironmentManager.Instance.SendMessage(new Message("SmartClient.PlaybackCommand", new PlaybackCommandData
             {
                 Command = "PlayForward",
-                Speed = 1.0
+                Speed = speed
             }), this._playbackControllerFQID);
             Application.DoEvents();
         }
