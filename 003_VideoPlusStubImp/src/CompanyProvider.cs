@@ -244,15 +244,15 @@ namespace VideoPlusStubImp
 
         private void UpdateCameraStatus(CHCNetSDK.NET_DVR_CHANNELSTATE_V30[] myChannels)
         {
-            // Status array is indexed from offset 32, so camera i reads channel slot 32+i and gets
-            // key (33+i), the same key format used for enabled IP cameras in
+            // Status slot i holds channel i+1 and gets key (i+1), the key format used for the
+            // analog cameras ("1".."byChanNum") and the enabled IP cameras (from "33") in
             // FetchCamerasFromServer.
-            Int16 nStart = 32;
-            // Iterates over cameraNames.Count, which includes analog cameras, so it walks that
-            // many slots starting at offset 32.
-            for (Int16 i = 0; i < cameraNames.Count; i++)
+            Int16 nStart = 0;
+            // Walks every slot and keeps those of the listed cameras.
+            for (Int16 i = 0; i < myChannels.Length; i++)
             {
                 string cameraID = (i + nStart + 1).ToString();
+                if (!cameraNames.ContainsKey(cameraID)) continue;
                 bool recordBefore = false;
                 bool linkBefore = false;
                 // The first sighting of a key only records the state; events fire only on a change
@@ -282,7 +282,7 @@ namespace VideoPlusStubImp
                 }
                 else
                 {
-                    // The stored cameraID is the loop index i, not the dictionary key (i + 33).
+                    // The stored cameraID is the slot index i, not the dictionary key (i + 1).
                     camerasStatus.Add(cameraID, new CameraStatus(i, myChannels[i + nStart].byRecordStatic, myChannels[i + nStart].bySignalStatic));
                 }
             }

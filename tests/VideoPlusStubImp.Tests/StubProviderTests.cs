@@ -132,7 +132,8 @@ public class StubProviderTests
     [Theory]
     [InlineData("33", false, true)]
     [InlineData("34", true, false)]
-    [InlineData("1", true, true)] // analog cameras are not polled: left as they were
+    [InlineData("1", true, true)]
+    [InlineData("2", false, true)]
     public void CameraStatusComesFromTheCamerasChannel(string camera, bool recording, bool linked)
     {
         var provider = Fetched("1000");
