@@ -237,7 +237,9 @@ namespace VideoPlusStubImp
             bool b;
             CHCNetSDK.NET_DVR_WORKSTATE_V30 WorkStat = new CHCNetSDK.NET_DVR_WORKSTATE_V30();
             b = CHCNetSDK.NET_DVR_GetDVRWorkState_V30(m_lUserID, ref WorkStat);
-            UpdateCameraStatus(WorkStat.struChanStatic);
+            // A failed query has no channel states; the last known status stays.
+            if (b)
+                UpdateCameraStatus(WorkStat.struChanStatic);
             stateTimer.Enabled = true;
 
         }

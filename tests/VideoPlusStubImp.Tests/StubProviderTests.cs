@@ -129,6 +129,18 @@ public class StubProviderTests
         Assert.True(Until(() => { provider.GetCameraStatus("33", ref recording, ref linked); return !recording; }));
     }
 
+    [Fact]
+    public void PollingGoesOnAfterAFailedPoll()
+    {
+        var provider = Fetched();
+        provider.Logout(); // the device answers no poll for a while
+        Thread.Sleep(300);
+        Assert.True(provider.Login());
+        bool recording = false, linked = false;
+        provider.StartRecording("33");
+        Assert.True(Until(() => { provider.GetCameraStatus("33", ref recording, ref linked); return recording; }));
+    }
+
     [Theory]
     [InlineData("33", false, true)]
     [InlineData("34", true, false)]
