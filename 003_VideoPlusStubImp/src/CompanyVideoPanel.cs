@@ -252,7 +252,7 @@ namespace VideoPlusStubImp
                 operationSuccess = CHCNetSDK.NET_DVR_PlayBackControl(m_lPlayHandle, CHCNetSDK.NET_DVR_PLAY_FORWARD, 0, ref iOutValue);
                 // Direction change resets the device to normal rate, so the tracked speed is reset
                 // before SetSpeed adjusts it.
-                currentSpeed = speed;
+                currentSpeed = 1;
             }
 
             SetSpeed(speed);
@@ -755,6 +755,8 @@ namespace VideoPlusStubImp
                 DateTime startPlaybackTime = startTime.AddMinutes(3);
 
                 operationSuccess = SetPlaybackConnection(endTime, startPlaybackTime, startTime, directionType.Rewind);
+                // A fresh reverse stream starts at normal speed.
+                currentSpeed = 1;
 
                 // The end-of-recording timer is stopped for this reverse stream.
                 if (PlaybackTimer != null)
@@ -777,7 +779,7 @@ namespace VideoPlusStubImp
                 // adjusts it.
                 operationSuccess = CHCNetSDK.NET_DVR_PlayBackControl_V40(m_lPlayHandle, CHCNetSDK.NET_DVR_PLAY_REVERSE, ptrToTime, iOutValue, ptrToTime, iOutValue);
                 log.Debug("NET_DVR_PlayBackControl_V40:: NET_DVR_PLAY_REVERSE");
-                currentSpeed = speed;
+                currentSpeed = 1;
             }
             else if (currentDirection == directionType.Pause && prevDirection == directionType.Rewind)
             {

@@ -251,6 +251,25 @@ public class StubProviderTests
         });
     }
 
+    // Turning, resuming or reopening the stream starts from 1x, then steps to the request.
+    [Theory]
+    [InlineData("pause", 4.0, false)]
+    [InlineData("rewind", 4.0, false)]
+    [InlineData("play", 2.0, true)]
+    [InlineData("stop", 1.0, true)]
+    public void SpeedAfterAChangeOfDirectionIsTheRequest(string from, double speed, bool reverse)
+    {
+        WithPanel("1", panel =>
+        {
+            panel.Playback(T, 1.0);
+            if (from == "pause") panel.Pause();
+            if (from == "rewind") panel.Rewind(1.0);
+            if (from == "stop") panel.Close();
+            if (reverse) panel.Rewind(speed); else panel.Playback(speed);
+            Assert.Equal((reverse, speed), (Stream().Reverse, Stream().Speed));
+        });
+    }
+
     // The window is the margin either side of the time, from the time itself without a rewind
     // buffer, and up to now when playing the next closest recording.
     [Theory]
