@@ -1242,7 +1242,7 @@ namespace VideoPlusStubImp
                         return;
                     }
                 }
-                else
+                else if (b_Mute == true)
                 {
                     if (b_isMute == false)
                     {

@@ -185,6 +185,8 @@ public class StubProviderTests
             panel.SetVolume(0.5f);
             Assert.True(live.Sound);
             Assert.Equal(32767, live.Volume);
+            panel.Mute(false);
+            Assert.True(live.Sound);
             panel.Mute(true);
             Assert.False(live.Sound);
             Assert.Equal(ImageFormat.Jpeg, Saved(panel, "stub-live.jpg"));
