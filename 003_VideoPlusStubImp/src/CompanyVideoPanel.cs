@@ -832,6 +832,8 @@ namespace VideoPlusStubImp
             StopAll();
 
             myStreammode = StreamMode.Live;
+            // A new live connection starts with sound off, matching the device default.
+            b_isMute = true;
 
             lpClientInfo = new CHCNetSDK.NET_DVR_CLIENTINFO();
             lpClientInfo.lChannel = selChannel;

@@ -190,6 +190,10 @@ public class StubProviderTests
             panel.Mute(true);
             Assert.False(live.Sound);
             Assert.Equal(ImageFormat.Jpeg, Saved(panel, "stub-live.jpg"));
+            panel.Mute(false);
+            panel.Live(); // the new stream starts without sound
+            panel.Mute(false);
+            Assert.True(Stream().Sound);
         });
     }
 
