@@ -306,6 +306,9 @@ namespace VideoPlusStubImp
                 DateTime snapStartTime = startTime.AddMinutes(-60);
                 DateTime snapEndTime = startTime.AddSeconds(0);
                 myStreammode = StreamMode.SnapShot;
+                // The still is a forward stream that the data callback pauses, as Pause would.
+                prevDirection = directionType.Forward;
+                currentDirection = directionType.Pause;
 
        
                 CHCNetSDK.NET_DVR_TIME startTime1 = new CHCNetSDK.NET_DVR_TIME();

@@ -321,6 +321,19 @@ public class StubProviderTests
             Assert.StartsWith("Erorr:", MessageShown(() => panel.Snapshot(T.AddHours(10))));
         });
     }
+
+    [Fact]
+    public void PlayGoesOnFromAStillShownAfterAPlayback()
+    {
+        WithPanel("2", panel =>
+        {
+            panel.Playback(T, 1.0);
+            panel.Snapshot(T);
+            Assert.True(Until(() => Stream().Paused));
+            panel.Playback(1.0);
+            Assert.Equal((false, 1.0), (Stream().Paused, Stream().Speed));
+        });
+    }
 }
 
 static class BitmapExtensions
