@@ -302,7 +302,7 @@ namespace VideoPlusStubImp
             StopAll();
             try
             {
-                DateTime endTime = startTime.AddMinutes(60);
+                DateTime endTime = startTime.AddMinutes(61);
                 DateTime snapStartTime = startTime.AddMinutes(-60);
                 DateTime snapEndTime = startTime.AddSeconds(0);
                 myStreammode = StreamMode.SnapShot;
@@ -324,8 +324,8 @@ namespace VideoPlusStubImp
                 endTime1.dwMonth = (uint)endTime.Month;
                 endTime1.dwDay = (uint)endTime.Day;
                 endTime1.dwHour = (uint)endTime.Hour;
-                // The stop minute is pushed one minute past the hour-later time.
-                endTime1.dwMinute = (uint)(endTime.Minute + 1);
+                // The stop time is one minute past the hour-later time.
+                endTime1.dwMinute = (uint)endTime.Minute;
                 endTime1.dwSecond = (uint)endTime.Second;
 
                 m_lPlayHandle = CHCNetSDK.NET_DVR_PlayBackByTime(myprovider.m_lUserID, selChannel, ref startTime1, ref endTime1, _fatherControl.Handle);
@@ -1124,6 +1124,8 @@ namespace VideoPlusStubImp
         public bool HasSequence(DateTime time)
         {
             CHCNetSDK.NET_DVR_FILECOND struFileCond = new CHCNetSDK.NET_DVR_FILECOND();
+            // The stop time is six seconds after the start time.
+            DateTime stopTime = time.AddSeconds(6);
 
             //按时间查询  
             struFileCond.struStartTime.dwYear = (uint)time.Year;
@@ -1132,13 +1134,12 @@ namespace VideoPlusStubImp
             struFileCond.struStartTime.dwHour = (uint)time.Hour;
             struFileCond.struStartTime.dwMinute = (uint)time.Minute;
             struFileCond.struStartTime.dwSecond = (uint)time.Second;
-            struFileCond.struStopTime.dwYear = (uint)time.Year;
-            struFileCond.struStopTime.dwMonth = (uint)time.Month;
-            struFileCond.struStopTime.dwDay = (uint)time.Day;
-            struFileCond.struStopTime.dwHour = (uint)time.Hour;
-            struFileCond.struStopTime.dwMinute = (uint)time.Minute;
-            // The stop time is six seconds after the start time.
-            struFileCond.struStopTime.dwSecond = (uint)(time.Second+6);
+            struFileCond.struStopTime.dwYear = (uint)stopTime.Year;
+            struFileCond.struStopTime.dwMonth = (uint)stopTime.Month;
+            struFileCond.struStopTime.dwDay = (uint)stopTime.Day;
+            struFileCond.struStopTime.dwHour = (uint)stopTime.Hour;
+            struFileCond.struStopTime.dwMinute = (uint)stopTime.Minute;
+            struFileCond.struStopTime.dwSecond = (uint)stopTime.Second;
             struFileCond.lChannel = selChannel; //通道号，手动搜索时通道从1开始
       
 

@@ -192,7 +192,7 @@ namespace PreviewDemo
 
         public static int NET_DVR_FindFile_V30(int lUserID, ref NET_DVR_FILECOND pFindCond)
         {
-            if (!Check(lUserID, pFindCond.lChannel)) return -1;
+            if (!Check(lUserID, pFindCond.lChannel) || !Valid(pFindCond.struStartTime, pFindCond.struStopTime)) return -1;
             var found = Recorded(pFindCond.lChannel, ToDate(pFindCond.struStartTime), ToDate(pFindCond.struStopTime));
             lock (finds) finds.Add(nextHandle, found.Count == 0 ? null : new Queue<DateTime[]>(found));
             return nextHandle++;
@@ -214,7 +214,14 @@ namespace PreviewDemo
 
         static DateTime ToDate(NET_DVR_TIME t)
         {
-            return new DateTime((int)t.dwYear, (int)t.dwMonth, (int)t.dwDay).AddHours(t.dwHour).AddMinutes(t.dwMinute).AddSeconds(t.dwSecond);
+            return new DateTime((int)t.dwYear, (int)t.dwMonth, (int)t.dwDay, (int)t.dwHour, (int)t.dwMinute, (int)t.dwSecond);
+        }
+
+        // The device refuses a time that is no real moment, such as minute or second 60.
+        static bool Valid(params NET_DVR_TIME[] times)
+        {
+            try { foreach (var t in times) ToDate(t); return true; }
+            catch (ArgumentOutOfRangeException) { return Fail(PARAMETER_ERROR, false); }
         }
 
         static int Open(int user, int channel, IntPtr wnd, bool live, DateTime from, DateTime to, bool reverse)
@@ -234,7 +241,7 @@ namespace PreviewDemo
 
         public static int NET_DVR_PlayBackByTime(int lUserID, int lChannel, ref NET_DVR_TIME lpStartTime, ref NET_DVR_TIME lpStopTime, IntPtr hWnd)
         {
-            return Open(lUserID, lChannel, hWnd, false, ToDate(lpStartTime), ToDate(lpStopTime), false);
+            return Valid(lpStartTime, lpStopTime) ? Open(lUserID, lChannel, hWnd, false, ToDate(lpStartTime), ToDate(lpStopTime), false) : -1;
         }
 
         public static int NET_DVR_PlayBackByTime_V40(int lUserID, ref NET_DVR_VOD_PARA pVodPara)

@@ -218,6 +218,7 @@ public class StubProviderTests
         {
             Assert.True(panel.HasSequence(T));
             Assert.False(panel.HasSequence(T.AddHours(2.5)));
+            Assert.True(panel.HasSequence(T.AddSeconds(55)));
             var watch = Stopwatch.StartNew();
             panel.Playback(T, 1.0);
             Assert.InRange(watch.ElapsedMilliseconds, 0, 1900); // the data callback signalled the start
@@ -319,6 +320,8 @@ public class StubProviderTests
             Assert.True(Until(() => still.Paused));
             Assert.InRange(still.Time, T, T.AddSeconds(5));
             Assert.StartsWith("Erorr:", MessageShown(() => panel.Snapshot(T.AddHours(10))));
+            Assert.Null(MessageShown(() => panel.Snapshot(T.AddMinutes(-1))));
+            Assert.Equal(T.AddHours(1), Stream().Stop);
         });
     }
 
