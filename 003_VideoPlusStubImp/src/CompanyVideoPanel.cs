@@ -384,6 +384,10 @@ namespace VideoPlusStubImp
             if (frameCount == MAX_FRAM_BEFORE_PAUSE)
             {
                 log.Debug("frameCount has reached MAX_FRAM_BEFORE_PAUSE");
+                // Moving one past the limit stops both branches from running again. The pause or
+                // signal therefore fires once per connection, not on every later frame. It is done
+                // first, so it cannot undo the reset for a connection that the signal lets start.
+                frameCount = MAX_FRAM_BEFORE_PAUSE + 1;
                 if (myStreammode == StreamMode.SnapShot)
                 {
                     operationSuccess = CHCNetSDK.NET_DVR_PlayBackControl(m_lPlayHandle, CHCNetSDK.NET_DVR_PLAYPAUSE, 0, ref iOutValue);
@@ -395,9 +399,6 @@ namespace VideoPlusStubImp
 
 
 
-                // Moving one past the limit stops both branches from running again. The pause or
-                // signal therefore fires once per connection, not on every later frame.
-                frameCount = MAX_FRAM_BEFORE_PAUSE + 1;
             }
             else
             {
