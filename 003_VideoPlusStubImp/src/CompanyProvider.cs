@@ -59,12 +59,12 @@ namespace VideoPlusStubImp
         {
 
             // An "host:port" string is split at the first colon. Without a colon the port stays 0,
-            // and a port outside Int16 throws.
+            // and a port outside 0-65535 throws.
             int index = IPAddress.IndexOf(":");
             if (index > 0)
             {
                 m_IPAddress = IPAddress.Substring(0, index);
-                m_port = Convert.ToInt16(IPAddress.Substring(index + 1));
+                m_port = Convert.ToUInt16(IPAddress.Substring(index + 1));
             }
             else
             {
@@ -180,12 +180,14 @@ namespace VideoPlusStubImp
                     bool test = CHCNetSDK.NET_DVR_GetDVRConfig(m_lUserID, CHCNetSDK.NET_DVR_GET_DECODERCFG_V30, i, ptrDecoderCfg, dwSize, ref dwReturned);
                     uint lastError = CHCNetSDK.NET_DVR_GetLastError();
                     m_struDecoderCfg = (CHCNetSDK.NET_DVR_DECODERCFG_V30)Marshal.PtrToStructure(ptrDecoderCfg, typeof(CHCNetSDK.NET_DVR_DECODERCFG_V30));
+                    Marshal.FreeHGlobal(ptrDecoderCfg);
 
 
                 }
                 UpdateCamerasStatus();
-                // The handler is attached on every call, so calling FetchCamerasFromServer more
-                // than once adds duplicate handlers and polls several times per tick.
+                // The handler is detached first, so calling FetchCamerasFromServer more than once
+                // still polls once per tick.
+                stateTimer.Elapsed -= new ElapsedEventHandler(stateTimer_Elapsed);
                 stateTimer.Elapsed += new ElapsedEventHandler(stateTimer_Elapsed);
                 // Default poll interval is 1000 ms. The settings key is looked up in lower case,
                 // so the configuration dictionary must use
@@ -196,6 +198,7 @@ namespace VideoPlusStubImp
                 stateTimer.Interval = cameraPollTimer;
                 stateTimer.Enabled = true;
             }
+            Marshal.FreeHGlobal(ptrIpParCfg);
         }
 
         System.Timers.Timer stateTimer = new System.Timers.Timer();
