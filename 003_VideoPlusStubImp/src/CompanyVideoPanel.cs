@@ -168,6 +168,7 @@ namespace VideoPlusStubImp
                     }
                 }
             }
+            myGraphics.Dispose();
         }
 
         public bool SnapShot(string fullFilenamePath)
@@ -361,6 +362,7 @@ namespace VideoPlusStubImp
                     System.Runtime.InteropServices.Marshal.StructureToPtr(toTime, ptrToTime, false);
 
                     operationSuccess = CHCNetSDK.NET_DVR_PlayBackControl_V40(m_lPlayHandle, CHCNetSDK.NET_DVR_PLAYSETTIME, ptrToTime, _size, ptrToTime, _size);
+                    System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrToTime);
 
                     // Counting restarts so the callback pauses after the first frames at the new
                     // position.
@@ -527,6 +529,7 @@ namespace VideoPlusStubImp
                         b_isMute = true;
                         logical = operationSuccess;
                     }
+                    System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrToTime);
                 }
                 else 
                 {
@@ -629,6 +632,7 @@ namespace VideoPlusStubImp
                                 currentSpeed = 1;
                                 break;                        
                         }
+                        System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrToTime);
                         
 
                     }
@@ -666,6 +670,7 @@ namespace VideoPlusStubImp
                 // Seeks the open stream to startTime. The time structure is copied into unmanaged
                 // memory because the V40 control call takes a pointer.
                 operationSuccess = CHCNetSDK.NET_DVR_PlayBackControl_V40(m_lPlayHandle, CHCNetSDK.NET_DVR_PLAYSETTIME, ptrToTime, _size, ptrToTime, 0);
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrToTime);
                 log.Debug("NET_DVR_PlayBackControl:: NET_DVR_PLAYSETTIME set to: " + startTime.ToString() + " with res: " + operationSuccess );
                  
                 return operationSuccess;
@@ -783,6 +788,7 @@ namespace VideoPlusStubImp
                 // adjusts it.
                 operationSuccess = CHCNetSDK.NET_DVR_PlayBackControl_V40(m_lPlayHandle, CHCNetSDK.NET_DVR_PLAY_REVERSE, ptrToTime, iOutValue, ptrToTime, iOutValue);
                 log.Debug("NET_DVR_PlayBackControl_V40:: NET_DVR_PLAY_REVERSE");
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrToTime);
                 currentSpeed = 1;
             }
             else if (currentDirection == directionType.Pause && prevDirection == directionType.Rewind)
@@ -1077,6 +1083,7 @@ namespace VideoPlusStubImp
                     overlays.Add(overlayID, overlay);
                 else
                 {
+                    overlays[overlayID].overlayBitmap.Dispose();
                     overlays[overlayID] = overlay;
                 }
 
@@ -1087,6 +1094,8 @@ namespace VideoPlusStubImp
         {
             lock (myLocker)
             {
+                foreach (OverlayData myOverlay in overlays.Values)
+                    myOverlay.overlayBitmap.Dispose();
                 overlays.Clear();
             }
         }
@@ -1310,6 +1319,7 @@ namespace VideoPlusStubImp
             {
                 lock (myLocker)
                 {
+                    overlays[id].overlayBitmap.Dispose();
                     overlays.Remove(id);
                 }
             }
