@@ -59,12 +59,12 @@ namespace VideoPlusStubImp
         {
 
             // An "host:port" string is split at the first colon. Without a colon the port stays 0,
-            // and a port outside Int16 throws.
+            // and a port outside 0-65535 throws.
             int index = IPAddress.IndexOf(":");
             if (index > 0)
             {
                 m_IPAddress = IPAddress.Substring(0, index);
-                m_port = Convert.ToInt16(IPAddress.Substring(index + 1));
+                m_port = Convert.ToUInt16(IPAddress.Substring(index + 1));
             }
             else
             {
@@ -180,12 +180,14 @@ namespace VideoPlusStubImp
                     bool test = CHCNetSDK.NET_DVR_GetDVRConfig(m_lUserID, CHCNetSDK.NET_DVR_GET_DECODERCFG_V30, i, ptrDecoderCfg, dwSize, ref dwReturned);
                     uint lastError = CHCNetSDK.NET_DVR_GetLastError();
                     m_struDecoderCfg = (CHCNetSDK.NET_DVR_DECODERCFG_V30)Marshal.PtrToStructure(ptrDecoderCfg, typeof(CHCNetSDK.NET_DVR_DECODERCFG_V30));
+                    Marshal.FreeHGlobal(ptrDecoderCfg);
 
 
                 }
                 UpdateCamerasStatus();
-                // The handler is attached on every call, so calling FetchCamerasFromServer more
-                // than once adds duplicate handlers and polls several times per tick.
+                // The handler is detached first, so calling FetchCamerasFromServer more than once
+                // still polls once per tick.
+                stateTimer.Elapsed -= new ElapsedEventHandler(stateTimer_Elapsed);
                 stateTimer.Elapsed += new ElapsedEventHandler(stateTimer_Elapsed);
                 // Default poll interval is 1000 ms. The settings key is looked up in lower case,
                 // so the configuration dictionary must use
@@ -196,6 +198,7 @@ namespace VideoPlusStubImp
                 stateTimer.Interval = cameraPollTimer;
                 stateTimer.Enabled = true;
             }
+            Marshal.FreeHGlobal(ptrIpParCfg);
         }
 
         System.Timers.Timer stateTimer = new System.Timers.Timer();
@@ -237,22 +240,24 @@ namespace VideoPlusStubImp
             bool b;
             CHCNetSDK.NET_DVR_WORKSTATE_V30 WorkStat = new CHCNetSDK.NET_DVR_WORKSTATE_V30();
             b = CHCNetSDK.NET_DVR_GetDVRWorkState_V30(m_lUserID, ref WorkStat);
-            UpdateCameraStatus(WorkStat.struChanStatic);
+            // A failed query has no channel states; the last known status stays.
+            if (b)
+                UpdateCameraStatus(WorkStat.struChanStatic);
             stateTimer.Enabled = true;
 
         }
 
         private void UpdateCameraStatus(CHCNetSDK.NET_DVR_CHANNELSTATE_V30[] myChannels)
         {
-            // Status array is indexed from offset 32, so camera i reads channel slot 32+i and gets
-            // key (33+i), the same key format used for enabled IP cameras in
+            // Status slot i holds channel i+1 and gets key (i+1), the key format used for the
+            // analog cameras ("1".."byChanNum") and the enabled IP cameras (from "33") in
             // FetchCamerasFromServer.
-            Int16 nStart = 32;
-            // Iterates over cameraNames.Count, which includes analog cameras, so it walks that
-            // many slots starting at offset 32.
-            for (Int16 i = 0; i < cameraNames.Count; i++)
+            Int16 nStart = 0;
+            // Walks every slot and keeps those of the listed cameras.
+            for (Int16 i = 0; i < myChannels.Length; i++)
             {
                 string cameraID = (i + nStart + 1).ToString();
+                if (!cameraNames.ContainsKey(cameraID)) continue;
                 bool recordBefore = false;
                 bool linkBefore = false;
                 // The first sighting of a key only records the state; events fire only on a change
@@ -282,7 +287,7 @@ namespace VideoPlusStubImp
                 }
                 else
                 {
-                    // The stored cameraID is the loop index i, not the dictionary key (i + 33).
+                    // The stored cameraID is the slot index i, not the dictionary key (i + 1).
                     camerasStatus.Add(cameraID, new CameraStatus(i, myChannels[i + nStart].byRecordStatic, myChannels[i + nStart].bySignalStatic));
                 }
             }

@@ -168,6 +168,7 @@ namespace VideoPlusStubImp
                     }
                 }
             }
+            myGraphics.Dispose();
         }
 
         public bool SnapShot(string fullFilenamePath)
@@ -252,7 +253,7 @@ namespace VideoPlusStubImp
                 operationSuccess = CHCNetSDK.NET_DVR_PlayBackControl(m_lPlayHandle, CHCNetSDK.NET_DVR_PLAY_FORWARD, 0, ref iOutValue);
                 // Direction change resets the device to normal rate, so the tracked speed is reset
                 // before SetSpeed adjusts it.
-                currentSpeed = speed;
+                currentSpeed = 1;
             }
 
             SetSpeed(speed);
@@ -302,10 +303,13 @@ namespace VideoPlusStubImp
             StopAll();
             try
             {
-                DateTime endTime = startTime.AddMinutes(60);
+                DateTime endTime = startTime.AddMinutes(61);
                 DateTime snapStartTime = startTime.AddMinutes(-60);
                 DateTime snapEndTime = startTime.AddSeconds(0);
                 myStreammode = StreamMode.SnapShot;
+                // The still is a forward stream that the data callback pauses, as Pause would.
+                prevDirection = directionType.Forward;
+                currentDirection = directionType.Pause;
 
        
                 CHCNetSDK.NET_DVR_TIME startTime1 = new CHCNetSDK.NET_DVR_TIME();
@@ -321,8 +325,8 @@ namespace VideoPlusStubImp
                 endTime1.dwMonth = (uint)endTime.Month;
                 endTime1.dwDay = (uint)endTime.Day;
                 endTime1.dwHour = (uint)endTime.Hour;
-                // The stop minute is pushed one minute past the hour-later time.
-                endTime1.dwMinute = (uint)(endTime.Minute + 1);
+                // The stop time is one minute past the hour-later time.
+                endTime1.dwMinute = (uint)endTime.Minute;
                 endTime1.dwSecond = (uint)endTime.Second;
 
                 m_lPlayHandle = CHCNetSDK.NET_DVR_PlayBackByTime(myprovider.m_lUserID, selChannel, ref startTime1, ref endTime1, _fatherControl.Handle);
@@ -358,6 +362,7 @@ namespace VideoPlusStubImp
                     System.Runtime.InteropServices.Marshal.StructureToPtr(toTime, ptrToTime, false);
 
                     operationSuccess = CHCNetSDK.NET_DVR_PlayBackControl_V40(m_lPlayHandle, CHCNetSDK.NET_DVR_PLAYSETTIME, ptrToTime, _size, ptrToTime, _size);
+                    System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrToTime);
 
                     // Counting restarts so the callback pauses after the first frames at the new
                     // position.
@@ -381,6 +386,10 @@ namespace VideoPlusStubImp
             if (frameCount == MAX_FRAM_BEFORE_PAUSE)
             {
                 log.Debug("frameCount has reached MAX_FRAM_BEFORE_PAUSE");
+                // Moving one past the limit stops both branches from running again. The pause or
+                // signal therefore fires once per connection, not on every later frame. It is done
+                // first, so it cannot undo the reset for a connection that the signal lets start.
+                frameCount = MAX_FRAM_BEFORE_PAUSE + 1;
                 if (myStreammode == StreamMode.SnapShot)
                 {
                     operationSuccess = CHCNetSDK.NET_DVR_PlayBackControl(m_lPlayHandle, CHCNetSDK.NET_DVR_PLAYPAUSE, 0, ref iOutValue);
@@ -392,9 +401,6 @@ namespace VideoPlusStubImp
 
 
 
-                // Moving one past the limit stops both branches from running again. The pause or
-                // signal therefore fires once per connection, not on every later frame.
-                frameCount = MAX_FRAM_BEFORE_PAUSE + 1;
             }
             else
             {
@@ -523,6 +529,7 @@ namespace VideoPlusStubImp
                         b_isMute = true;
                         logical = operationSuccess;
                     }
+                    System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrToTime);
                 }
                 else 
                 {
@@ -625,6 +632,7 @@ namespace VideoPlusStubImp
                                 currentSpeed = 1;
                                 break;                        
                         }
+                        System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrToTime);
                         
 
                     }
@@ -662,6 +670,7 @@ namespace VideoPlusStubImp
                 // Seeks the open stream to startTime. The time structure is copied into unmanaged
                 // memory because the V40 control call takes a pointer.
                 operationSuccess = CHCNetSDK.NET_DVR_PlayBackControl_V40(m_lPlayHandle, CHCNetSDK.NET_DVR_PLAYSETTIME, ptrToTime, _size, ptrToTime, 0);
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrToTime);
                 log.Debug("NET_DVR_PlayBackControl:: NET_DVR_PLAYSETTIME set to: " + startTime.ToString() + " with res: " + operationSuccess );
                  
                 return operationSuccess;
@@ -755,6 +764,8 @@ namespace VideoPlusStubImp
                 DateTime startPlaybackTime = startTime.AddMinutes(3);
 
                 operationSuccess = SetPlaybackConnection(endTime, startPlaybackTime, startTime, directionType.Rewind);
+                // A fresh reverse stream starts at normal speed.
+                currentSpeed = 1;
 
                 // The end-of-recording timer is stopped for this reverse stream.
                 if (PlaybackTimer != null)
@@ -777,7 +788,8 @@ namespace VideoPlusStubImp
                 // adjusts it.
                 operationSuccess = CHCNetSDK.NET_DVR_PlayBackControl_V40(m_lPlayHandle, CHCNetSDK.NET_DVR_PLAY_REVERSE, ptrToTime, iOutValue, ptrToTime, iOutValue);
                 log.Debug("NET_DVR_PlayBackControl_V40:: NET_DVR_PLAY_REVERSE");
-                currentSpeed = speed;
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrToTime);
+                currentSpeed = 1;
             }
             else if (currentDirection == directionType.Pause && prevDirection == directionType.Rewind)
             {
@@ -830,6 +842,8 @@ namespace VideoPlusStubImp
             StopAll();
 
             myStreammode = StreamMode.Live;
+            // A new live connection starts with sound off, matching the device default.
+            b_isMute = true;
 
             lpClientInfo = new CHCNetSDK.NET_DVR_CLIENTINFO();
             lpClientInfo.lChannel = selChannel;
@@ -1069,6 +1083,7 @@ namespace VideoPlusStubImp
                     overlays.Add(overlayID, overlay);
                 else
                 {
+                    overlays[overlayID].overlayBitmap.Dispose();
                     overlays[overlayID] = overlay;
                 }
 
@@ -1079,6 +1094,8 @@ namespace VideoPlusStubImp
         {
             lock (myLocker)
             {
+                foreach (OverlayData myOverlay in overlays.Values)
+                    myOverlay.overlayBitmap.Dispose();
                 overlays.Clear();
             }
         }
@@ -1117,6 +1134,8 @@ namespace VideoPlusStubImp
         public bool HasSequence(DateTime time)
         {
             CHCNetSDK.NET_DVR_FILECOND struFileCond = new CHCNetSDK.NET_DVR_FILECOND();
+            // The stop time is six seconds after the start time.
+            DateTime stopTime = time.AddSeconds(6);
 
             //按时间查询  
             struFileCond.struStartTime.dwYear = (uint)time.Year;
@@ -1125,13 +1144,12 @@ namespace VideoPlusStubImp
             struFileCond.struStartTime.dwHour = (uint)time.Hour;
             struFileCond.struStartTime.dwMinute = (uint)time.Minute;
             struFileCond.struStartTime.dwSecond = (uint)time.Second;
-            struFileCond.struStopTime.dwYear = (uint)time.Year;
-            struFileCond.struStopTime.dwMonth = (uint)time.Month;
-            struFileCond.struStopTime.dwDay = (uint)time.Day;
-            struFileCond.struStopTime.dwHour = (uint)time.Hour;
-            struFileCond.struStopTime.dwMinute = (uint)time.Minute;
-            // The stop time is six seconds after the start time.
-            struFileCond.struStopTime.dwSecond = (uint)(time.Second+6);
+            struFileCond.struStopTime.dwYear = (uint)stopTime.Year;
+            struFileCond.struStopTime.dwMonth = (uint)stopTime.Month;
+            struFileCond.struStopTime.dwDay = (uint)stopTime.Day;
+            struFileCond.struStopTime.dwHour = (uint)stopTime.Hour;
+            struFileCond.struStopTime.dwMinute = (uint)stopTime.Minute;
+            struFileCond.struStopTime.dwSecond = (uint)stopTime.Second;
             struFileCond.lChannel = selChannel; //通道号，手动搜索时通道从1开始
       
 
@@ -1240,7 +1258,7 @@ namespace VideoPlusStubImp
                         return;
                     }
                 }
-                else
+                else if (b_Mute == true)
                 {
                     if (b_isMute == false)
                     {
@@ -1301,6 +1319,7 @@ namespace VideoPlusStubImp
             {
                 lock (myLocker)
                 {
+                    overlays[id].overlayBitmap.Dispose();
                     overlays.Remove(id);
                 }
             }

@@ -129,10 +129,23 @@ public class StubProviderTests
         Assert.True(Until(() => { provider.GetCameraStatus("33", ref recording, ref linked); return !recording; }));
     }
 
+    [Fact]
+    public void PollingGoesOnAfterAFailedPoll()
+    {
+        var provider = Fetched();
+        provider.Logout(); // the device answers no poll for a while
+        Thread.Sleep(300);
+        Assert.True(provider.Login());
+        bool recording = false, linked = false;
+        provider.StartRecording("33");
+        Assert.True(Until(() => { provider.GetCameraStatus("33", ref recording, ref linked); return recording; }));
+    }
+
     [Theory]
     [InlineData("33", false, true)]
     [InlineData("34", true, false)]
-    [InlineData("1", true, true)] // analog cameras are not polled: left as they were
+    [InlineData("1", true, true)]
+    [InlineData("2", false, true)]
     public void CameraStatusComesFromTheCamerasChannel(string camera, bool recording, bool linked)
     {
         var provider = Fetched("1000");
@@ -172,9 +185,15 @@ public class StubProviderTests
             panel.SetVolume(0.5f);
             Assert.True(live.Sound);
             Assert.Equal(32767, live.Volume);
+            panel.Mute(false);
+            Assert.True(live.Sound);
             panel.Mute(true);
             Assert.False(live.Sound);
             Assert.Equal(ImageFormat.Jpeg, Saved(panel, "stub-live.jpg"));
+            panel.Mute(false);
+            panel.Live(); // the new stream starts without sound
+            panel.Mute(false);
+            Assert.True(Stream().Sound);
         });
     }
 
@@ -199,6 +218,7 @@ public class StubProviderTests
         {
             Assert.True(panel.HasSequence(T));
             Assert.False(panel.HasSequence(T.AddHours(2.5)));
+            Assert.True(panel.HasSequence(T.AddSeconds(55)));
             var watch = Stopwatch.StartNew();
             panel.Playback(T, 1.0);
             Assert.InRange(watch.ElapsedMilliseconds, 0, 1900); // the data callback signalled the start
@@ -235,6 +255,25 @@ public class StubProviderTests
             panel.Playback(T, 1.0);
             panel.Playback(asked);
             Assert.Equal(reached, Stream().Speed);
+        });
+    }
+
+    // Turning, resuming or reopening the stream starts from 1x, then steps to the request.
+    [Theory]
+    [InlineData("pause", 4.0, false)]
+    [InlineData("rewind", 4.0, false)]
+    [InlineData("play", 2.0, true)]
+    [InlineData("stop", 1.0, true)]
+    public void SpeedAfterAChangeOfDirectionIsTheRequest(string from, double speed, bool reverse)
+    {
+        WithPanel("1", panel =>
+        {
+            panel.Playback(T, 1.0);
+            if (from == "pause") panel.Pause();
+            if (from == "rewind") panel.Rewind(1.0);
+            if (from == "stop") panel.Close();
+            if (reverse) panel.Rewind(speed); else panel.Playback(speed);
+            Assert.Equal((reverse, speed), (Stream().Reverse, Stream().Speed));
         });
     }
 
@@ -281,6 +320,21 @@ public class StubProviderTests
             Assert.True(Until(() => still.Paused));
             Assert.InRange(still.Time, T, T.AddSeconds(5));
             Assert.StartsWith("Erorr:", MessageShown(() => panel.Snapshot(T.AddHours(10))));
+            Assert.Null(MessageShown(() => panel.Snapshot(T.AddMinutes(-1))));
+            Assert.Equal(T.AddHours(1), Stream().Stop);
+        });
+    }
+
+    [Fact]
+    public void PlayGoesOnFromAStillShownAfterAPlayback()
+    {
+        WithPanel("2", panel =>
+        {
+            panel.Playback(T, 1.0);
+            panel.Snapshot(T);
+            Assert.True(Until(() => Stream().Paused));
+            panel.Playback(1.0);
+            Assert.Equal((false, 1.0), (Stream().Paused, Stream().Speed));
         });
     }
 }
