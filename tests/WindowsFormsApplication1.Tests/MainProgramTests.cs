@@ -355,7 +355,7 @@ namespace WindowsFormsApplication1.Tests
             Click(0, "Live");
             p = Player("1");
             Assert.True(p.Live);
-            Assert.True(TilePanelTests.Until(() => p.Frame?.GetPixel(9, p.Frame.Height - 10).R > 200));    // status overlay
+            Assert.True(TilePanelTests.Until(() => p.Frame?.GetPixel(9, p.Frame.Height - 10).G > 150));    // status overlay: connected
             Click(0, "PTZ Up");
             Assert.Equal(CHCNetSDK.TILT_UP, p.Ptz);
             D(0).presetsCombo.SelectedIndex = 4;

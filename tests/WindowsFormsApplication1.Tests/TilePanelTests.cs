@@ -181,7 +181,7 @@ namespace WindowsFormsApplication1.Tests
             Show(2, "3", EventType.Access, at);
             Assert.True(Player(2).Live);
             Assert.Equal(Mode.Live, Tile(2).TileMode);
-            Assert.True(Until(() => Link(2).R > 200 && Link(2).G < 50));    // status overlay: analog cameras are not polled
+            Assert.True(Until(() => Link(2).G > 150 && Link(2).R < 100));    // status overlay: the analog camera is connected
         }
 
         [Theory]
