@@ -41,8 +41,7 @@ namespace WindowsFormsApplication1
                 bFilterWithVideo = value;
                 // A different filter changes which rows belong in the grid, so the grid is cleared
                 // and reloaded in full, not appended to.
-                bool fromlast = false;
-                PopulateGrid(fromlast);
+                PopulateGrid(false);
             }
         }
 
@@ -494,8 +493,7 @@ namespace WindowsFormsApplication1
         //populate from last seq eventlog.ID,fromlast is True
         public void PopulateGridFromLast()
         {
-            bool fromLast = true;
-            PopulateGrid(fromLast);
+            PopulateGrid(true);
         }
 
         private delegate void PopulateDelagate(bool fromLast);
@@ -587,9 +585,9 @@ namespace WindowsFormsApplication1
 
 
                             GridViewDataRowInfo info = new GridViewDataRowInfo(_myRadGridView.MasterView);
-                            info.Cells["Alarm"].Value = rdr.GetString(1).ToString();
+                            info.Cells["Alarm"].Value = rdr.GetString(1);
                             info.Cells["Date"].Value = rdr.GetDateTime(0);
-                            info.Cells["Input"].Value = rdr.GetString(4).ToString();
+                            info.Cells["Input"].Value = rdr.GetString(4);
                             info.Cells["Image"].Value = icon;
                             info.Cells["State"].Value = state;
                             info.Cells["Acknowledged"].Value = acknowledged;
@@ -739,8 +737,6 @@ namespace WindowsFormsApplication1
                                 Path_And_File_Name = "";
                                 myPhoto = null;
                             }
-                            string lastName = rdr.GetString(3);
-                            string firstname = rdr.GetString(4);
                             byte trnType = rdr.GetByte(8);
                             int CameraId = rdr.GetInt32(7);
                             Image appIco;

@@ -55,7 +55,7 @@ namespace WindowsFormsApplication1
              // The key is always present because ParseConfig rejects configs without CompanyName,
              // and it is lower case because ParseConfig lowercases names. An empty value skips
              // everything, so the program ends without showing a window.
-             if (dMyParameters["companyname"].ToString() != "")
+             if (dMyParameters["companyname"] != "")
                 {
                     // Normalizes casing so only the first letter is upper case, e.g. "VENDOR"
                     // becomes "Vendor" and the file sought is "VPlusVendorImp.dll". A one-letter
@@ -75,10 +75,10 @@ namespace WindowsFormsApplication1
                     
                         try
                         {
-                            Form myMainForm = new MainForm(myAssemblyProvider,dMyParameters, dMyCamSettings,parser);
+                            MainForm myMainForm = new MainForm(myAssemblyProvider,dMyParameters, dMyCamSettings,parser);
                             // MainForm reports construction failure through this flag instead of
                             // throwing, so the form is disposed without being shown.
-                            if (!((MainForm)myMainForm).FailedConstructor){
+                            if (!myMainForm.FailedConstructor){
 
                                 Application.Run(myMainForm);
                             }
@@ -155,8 +155,8 @@ namespace WindowsFormsApplication1
                 {
                     // The relative file name resolves against the working directory, the same base
                     // that LoadFrom used.
-                    FileVersionInfo ass = FileVersionInfo.GetVersionInfo("VPlus"+ assemblyInfo + "Imp.dll");
-                    log.Debug("Assembly found version: "+ass.FileVersion);
+                    FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo("VPlus"+ assemblyInfo + "Imp.dll");
+                    log.Debug("Assembly found version: "+versionInfo.FileVersion);
                     // The type needs a public parameterless constructor; otherwise Activator
                     // throws and the general catch returns null.
                     return (INVRProvider)Activator.CreateInstance(consumerType);
@@ -195,8 +195,7 @@ namespace WindowsFormsApplication1
                 // The executable's folder is appended because it can differ from the working
                 // directory the DLL path was resolved against.
                 sb.AppendLine(Path.GetDirectoryName(Uri.UnescapeDataString(new UriBuilder(Assembly.GetExecutingAssembly().CodeBase).Path)));
-                string f2 = sb.ToString();
-                MessageBox.Show(f2);
+                MessageBox.Show(sb.ToString());
                 return null;
             }
             catch (Exception ex)

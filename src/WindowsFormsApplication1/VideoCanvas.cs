@@ -201,9 +201,8 @@ namespace WindowsFormsApplication1
                     // Video default stays.
                     pict = pict.Substring(0, 1).ToUpper() + pict.Substring(1).ToLower();
                     MainForm.globalParams["defaulteventview"] = pict;
-                    string Mode = MainForm.globalParams["defaulteventview"];
                     this.DisplayEventMode = (VideoCanvas.DisplayEventModeType)
-                        System.Enum.Parse(typeof(VideoCanvas.DisplayEventModeType), Mode);
+                        System.Enum.Parse(typeof(VideoCanvas.DisplayEventModeType), pict);
                 }
 
             }
@@ -356,8 +355,7 @@ void t_TileSelected(object sender, EventArgs e)
         }
         private void t_DragDrop(object sender, DragEventArgs e)
         {
-            EventArgs tc = new EventArgs();
-            this.TileSwitched(this, tc);
+            this.TileSwitched(this, new EventArgs());
         }
         private void t_DragEnter(object sender, DragEventArgs e)
         {
@@ -896,8 +894,7 @@ void t_TileSelected(object sender, EventArgs e)
                 }
                 // TileSwitched is raised only when the selection actually changes.
                 selectedTile = newTile;
-                EventArgs tc = new EventArgs();
-                TileSwitched(this, tc);
+                TileSwitched(this, new EventArgs());
             }
         }
 
