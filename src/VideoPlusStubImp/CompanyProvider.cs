@@ -121,8 +121,7 @@ namespace VideoPlusStubImp
         /// <returns></returns>
         public IVideoPanel GenerateVideoPanel()
         {
-            IVideoPanel videoPanel = new CompanyVideoPanel(this);
-            return videoPanel;
+            return new CompanyVideoPanel(this);
         }
 
         public void FetchCamerasFromServer()
@@ -165,7 +164,7 @@ namespace VideoPlusStubImp
                 {
                     string rec = m_struIpParCfg.struIPDevInfo[j].struIP.sIpV4;
                     if (m_struIpParCfg.struIPDevInfo[j].dwEnable == 1)
-                        cameraNames.Add((j + 1 + 32) + "", rec);
+                        cameraNames.Add((j + 1 + CHCNetSDK.MAX_ANALOG_CHANNUM) + "", rec);
 
                     //解码器参数
                     dwSize = (uint)Marshal.SizeOf(m_struDecoderCfg);
@@ -176,7 +175,7 @@ namespace VideoPlusStubImp
                     dwReturned = 0;
                     // Decoder channel numbers for IP slots start right after the analog channel
                     // range: MAX_ANALOG_CHANNUM + 1 + j.
-                    i = (int)(CHCNetSDK.MAX_ANALOG_CHANNUM + 1 + j);
+                    i = CHCNetSDK.MAX_ANALOG_CHANNUM + 1 + j;
                     bool test = CHCNetSDK.NET_DVR_GetDVRConfig(m_lUserID, CHCNetSDK.NET_DVR_GET_DECODERCFG_V30, i, ptrDecoderCfg, dwSize, ref dwReturned);
                     uint lastError = CHCNetSDK.NET_DVR_GetLastError();
                     m_struDecoderCfg = (CHCNetSDK.NET_DVR_DECODERCFG_V30)Marshal.PtrToStructure(ptrDecoderCfg, typeof(CHCNetSDK.NET_DVR_DECODERCFG_V30));
@@ -252,11 +251,10 @@ namespace VideoPlusStubImp
             // Status slot i holds channel i+1 and gets key (i+1), the key format used for the
             // analog cameras ("1".."byChanNum") and the enabled IP cameras (from "33") in
             // FetchCamerasFromServer.
-            Int16 nStart = 0;
             // Walks every slot and keeps those of the listed cameras.
             for (Int16 i = 0; i < myChannels.Length; i++)
             {
-                string cameraID = (i + nStart + 1).ToString();
+                string cameraID = (i + 1).ToString();
                 if (!cameraNames.ContainsKey(cameraID)) continue;
                 bool recordBefore = false;
                 bool linkBefore = false;
@@ -269,15 +267,15 @@ namespace VideoPlusStubImp
                     // is never invoked with no subscribers.
                     if (CameraEvent != null)
                     {
-                        if (status.recording != (myChannels[i + nStart].byRecordStatic == 1))
+                        if (status.recording != (myChannels[i].byRecordStatic == 1))
                             recordBefore = true;
-                        if (status.linked != (myChannels[i + nStart].bySignalStatic == 0))
+                        if (status.linked != (myChannels[i].bySignalStatic == 0))
                             linkBefore = true;
                     }
                     // Signal state 0 means linked and record state 1 means recording, matching the
                     // CameraStatus constructor.
-                    status.linked = myChannels[i + nStart].bySignalStatic == 0;
-                    status.recording = myChannels[i + nStart].byRecordStatic == 1;
+                    status.linked = myChannels[i].bySignalStatic == 0;
+                    status.recording = myChannels[i].byRecordStatic == 1;
                     camerasStatus[cameraID] = status;
 
                     if (recordBefore)
@@ -288,7 +286,7 @@ namespace VideoPlusStubImp
                 else
                 {
                     // The stored cameraID is the slot index i, not the dictionary key (i + 1).
-                    camerasStatus.Add(cameraID, new CameraStatus(i, myChannels[i + nStart].byRecordStatic, myChannels[i + nStart].bySignalStatic));
+                    camerasStatus.Add(cameraID, new CameraStatus(i, myChannels[i].byRecordStatic, myChannels[i].bySignalStatic));
                 }
             }
         }
@@ -310,8 +308,7 @@ namespace VideoPlusStubImp
         }
         public bool HasPresets(string CameraID)
         {
-            bool result = true;
-            return result;
+            return true;
         }
         #endregion
 
@@ -322,7 +319,7 @@ namespace VideoPlusStubImp
         {
             // The camera id is the SDK channel, as in the status keys and the video panel.
             // Convert.ToInt16 throws on non-numeric input or values outside the Int16 range.
-            int channelID = (int)Convert.ToInt16(camera);
+            int channelID = Convert.ToInt16(camera);
             var wintype = 0;
             bool bSuccess = false;
 
@@ -333,7 +330,7 @@ namespace VideoPlusStubImp
         public void StartRecording(string camera)
         {
             // The channel mapping must match StopRecording.
-            int channelID = (int)Convert.ToInt16(camera);
+            int channelID = Convert.ToInt16(camera);
             var wintype = 0;
             bool bSuccess = false;
 

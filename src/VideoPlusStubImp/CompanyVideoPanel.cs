@@ -419,17 +419,13 @@ namespace VideoPlusStubImp
 
         public bool PlayNextClosest(DateTime startTime)
         {
-            bool playAtStart = true;
-            bool result = Playback1(startTime, 1, playAtStart);
-            return result;
+            return Playback1(startTime, 1, true);
         }
 
         public void Playback(DateTime startTime, double speed)//you cant seek earlier than start time
         {
             log.Debug("Plyaback datetime entered");
-            bool playAtStart = false;
-
-            Playback1(startTime, speed, playAtStart);
+            Playback1(startTime, speed, false);
         }
 
         private bool Playback1(DateTime startTime, double speed, bool NextClosest = false, int PrePlaybackInSeconds = 0)
@@ -1216,7 +1212,7 @@ namespace VideoPlusStubImp
         {
             bool Success;
             // Maps 0.0–1.0 onto the 16-bit range. For example, 0.5 gives 32767.
-            UInt16 volume = (UInt16)((float)0xffff * value);
+            UInt16 volume = (UInt16)(0xffff * value);
            
             // Volume is routed to the live or the playback handle according to the current mode.
             // In any other mode nothing is sent.
@@ -1277,7 +1273,7 @@ namespace VideoPlusStubImp
                 if (b_Mute == false && m_lPlayHandle > -1)
                 {
                     ptrToTime = new IntPtr(0);
-                    Success = CHCNetSDK.NET_DVR_PlayBackControl_V40(m_lPlayHandle, CHCNetSDK.NET_DVR_PLAYSTARTAUDIO, ptrToTime, (uint)0, ptrToTime, (uint)0);
+                    Success = CHCNetSDK.NET_DVR_PlayBackControl_V40(m_lPlayHandle, CHCNetSDK.NET_DVR_PLAYSTARTAUDIO, ptrToTime, 0, ptrToTime, 0);
                     b_isMute = false;
                 }
                 else if (b_Mute == true && m_lPlayHandle > -1)
@@ -1285,7 +1281,7 @@ namespace VideoPlusStubImp
                     if (b_isMute == false)
                     {
                         ptrToTime = new IntPtr(0);
-                        Success = CHCNetSDK.NET_DVR_PlayBackControl_V40(m_lPlayHandle, CHCNetSDK.NET_DVR_PLAYSTOPAUDIO, ptrToTime, (uint)0, ptrToTime, (uint)0);
+                        Success = CHCNetSDK.NET_DVR_PlayBackControl_V40(m_lPlayHandle, CHCNetSDK.NET_DVR_PLAYSTOPAUDIO, ptrToTime, 0, ptrToTime, 0);
                         b_isMute = true;
                         if (Success == false)
                         {
