@@ -71,7 +71,7 @@ namespace VPlusMilestoneImp
         /// </summary>
         public void AssignCamera(string CameraName)
         {
-            Debugger.OutputDebugStringVarArg("MileStonePL::AssignCamera\n", new object[0]);
+            Debugger.OutputDebugStringVarArg("MileStonePL::AssignCamera\n");
             // The previous viewer and audio control are closed and disposed before they are replaced.
             this.Close();
             if (this._imageViewerControl1 != null)
@@ -206,7 +206,7 @@ namespace VPlusMilestoneImp
         /// </summary>
         public bool SnapShot(string fullFilenamePath)
         {
-            bool flag = false;
+            bool saved = false;
             try
             {
                 log.Debug("MilestonePL::SnapShot::Before GetSnapshotBitmap");
@@ -216,19 +216,19 @@ namespace VPlusMilestoneImp
                     log.Debug("MilestonePL::SnapShot::Before Save at:" + fullFilenamePath);
                     snapshotBitmap.Save(fullFilenamePath);
                     snapshotBitmap.Dispose();
-                    flag = true;
+                    saved = true;
                 }
                 else
                 {
-                    flag = false;
+                    saved = false;
                 }
             }
             catch (Exception exception)
             {
                 log.Error("MilestonePL::Snapshot::" + exception.Message);
-                flag = false;
+                saved = false;
             }
-            return flag;
+            return saved;
         }
 
         /// <summary>
@@ -475,19 +475,17 @@ namespace VPlusMilestoneImp
             try
             {
                 log.Verbose("Before  Convert");
-                int num = Convert.ToInt16(overlayID);
+                int id = Convert.ToInt16(overlayID);
                 if (bitmap != null)
                 {
-                    log.Verbose("Before  ClearOverlay overlayID:" + num);
-                    log.Verbose("Overlay overlayID:" + num);
-                    double num2 = ((double)bitmap.Width) / ((double)this._imageViewerControl1.Width);
-                    bool flag = false;
-                    bool flag2 = false;
-                    log.Debug("Scale OVerlay:" + flag.ToString());
+                    log.Verbose("Before  ClearOverlay overlayID:" + id);
+                    log.Verbose("Overlay overlayID:" + id);
+                    bool scaleOverlay = false;
+                    log.Debug("Scale OVerlay:" + scaleOverlay);
                     // Placed unscaled, docked by the two DockStyle values, with zero offsets.
-                    this._imageViewerControl1.SetOverlay(bitmap, num, false, flag2, flag, 1.0, VerticalDock, horizonalDoc, 0.0, 0.0);
+                    this._imageViewerControl1.SetOverlay(bitmap, id, false, false, scaleOverlay, 1.0, VerticalDock, horizonalDoc, 0.0, 0.0);
                 }
-                this.AddOverlay(num);
+                this.AddOverlay(id);
             }
             catch (Exception exception)
             {
@@ -613,13 +611,12 @@ namespace VPlusMilestoneImp
         }
 
         /// <summary>
-        /// Reports whether motion recording exists around ti. Returns false when the camera item is
+        /// Reports whether motion recording exists around time. Returns false when the camera item is
         /// not found, when the camera offers no motion sequence type, or when any call fails; the
         /// failure is also shown in a message box.
         /// </summary>
-        public bool HasSequence(DateTime ti)
+        public bool HasSequence(DateTime time)
         {
-            DateTime startTime = ti;
             // The camera is looked up by its object ID as a string, not by the name given to
             // AssignCamera.
             Item device = this.myprovider.GetFQID(_imageViewerControl1.CameraFQID.ObjectId.ToString());
@@ -652,10 +649,10 @@ namespace VPlusMilestoneImp
 
                     if (foundMotion)
                     {
-                        // startTime is converted to UTC before querying; a DateTime of unspecified
+                        // time is converted to UTC before querying; a DateTime of unspecified
                         // kind is treated as local by ToUniversalTime. The window arguments are 1
                         // second with up to 5 entries, and 5 seconds with up to 300 entries.
-                        var sequenceData = _dataSource.GetData(startTime.ToUniversalTime(), TimeSpan.FromSeconds(1), 5, bucketSize, 300);
+                        var sequenceData = _dataSource.GetData(time.ToUniversalTime(), TimeSpan.FromSeconds(1), 5, bucketSize, 300);
 
                         if (sequenceData.Count > 0)
                         {

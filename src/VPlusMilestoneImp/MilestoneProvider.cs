@@ -84,8 +84,7 @@ namespace VPlusMilestoneImp
         /// </summary>
         public void RegisterServer(string IPAddress, string User, string Password, string Domain, string Authentication)
         {
-            string sss = "http://" + IPAddress;
-            hostManagementService = sss;
+            hostManagementService = "http://" + IPAddress;
             if (!hostManagementService.StartsWith("http://"))
             {
                 hostManagementService = "http://" + hostManagementService;
@@ -93,8 +92,7 @@ namespace VPlusMilestoneImp
             myURI = new Uri(hostManagementService);
             if (Authentication.ToLower() == "basic")
             {
-                CredentialCache myCache = new CredentialCache();
-                myCache = VideoOS.Platform.Login.Util.BuildCredentialCache(myURI, User, Password, "Basic");
+                CredentialCache myCache = VideoOS.Platform.Login.Util.BuildCredentialCache(myURI, User, Password, "Basic");
                 VideoOS.Platform.SDK.Environment.AddServer(myURI, myCache, false);
             }
             else
@@ -138,30 +136,29 @@ namespace VPlusMilestoneImp
             _central.CameraStatisticsUpdated += new Central.CameraStatisticsEventHandler(_central_CameraStatisticsUpdated);
             _central.SystemInfoUpdateInterval = 1;
             _central.Open();
-            // Initial statuses are loaded only when the connection state casts to 0. Otherwise
+            // Initial statuses are loaded only when Central is connected. Otherwise
             // camerasStatus stays empty and GetCameraStatus reports false for every camera.
-            if ((int)_central.ConnectionState == 0)
+            if (_central.ConnectionState == ConnectionState.Connected)
             {
                 foreach (Central.CentralDevice CD in _central.Devices)
                 {
-                    string v;
-                    v = "InitialStatus";
-                    // Only devices whose type casts to 0 are tracked. They start as not recording,
-                    // and as linked unless their status casts to 2.
-                    if ((int)CD.DeviceType == 0)
+                    string v = "InitialStatus";
+                    // Only cameras are tracked. They start as not recording, and as linked unless
+                    // the camera is not responding.
+                    if (CD.DeviceType == DeviceType.Camera)
                     {
-                        bool a;
-                        if ((int)CD.DeviceStatus == 2)
+                        bool linked;
+                        if (CD.DeviceStatus == DeviceStatus.CameraNotResponding)
                         {
-                            a = false;
+                            linked = false;
                         }
                         else
                         {
-                            a = true;
+                            linked = true;
                         }
                         // Add throws on a duplicate guid. Logout clears the map so that a later
                         // Login starts empty.
-                        camerasStatus.Add(CD.guid.ToString(), new CameraStatus(CD.guid.ToString(), false, a));
+                        camerasStatus.Add(CD.guid.ToString(), new CameraStatus(CD.guid.ToString(), false, linked));
                         v += CD.Name;
                         log.Debug(v);
                     }
@@ -181,9 +178,7 @@ namespace VPlusMilestoneImp
         {
             string Device_Status = e.Status.ToString();
             string CameraID = e.Device.guid;
-            DateTime DateTime= e.Time;
-            string DateTimestr = DateTime.ToString();
-            log.Debug("_central_DeviceEvent:: " + DateTimestr + " " + CameraID + " " + Device_Status);
+            log.Debug("_central_DeviceEvent:: " + e.Time + " " + CameraID + " " + Device_Status);
             string UEventStatus = "";
             if (CameraEvent != null)
             {
@@ -247,9 +242,7 @@ namespace VPlusMilestoneImp
         public IVideoPanel GenerateVideoPanel()
         {
             // Each call builds a new panel bound to this provider.
-            MileStonePL WebVP = new MileStonePL(this);
-           
-            return WebVP;
+            return new MileStonePL(this);
         }
 
         /// <summary>
@@ -259,12 +252,12 @@ namespace VPlusMilestoneImp
         public void FetchCamerasFromServer()
         {
             //get all full hierarchy cameras from milestone
-            List<Item> my_camera_list = Configuration.Instance.GetItemsByKind(Kind.Camera, (ItemHierarchy)1);
+            List<Item> my_camera_list = Configuration.Instance.GetItemsByKind(Kind.Camera, ItemHierarchy.SystemDefined);
             // Only the children of the first top-level camera item are searched for recorders.
             if (my_camera_list.Count > 0)
             {
 
-                Item item = Configuration.Instance.GetItemsByKind(Kind.Camera, (ItemHierarchy)1)[0];
+                Item item = Configuration.Instance.GetItemsByKind(Kind.Camera, ItemHierarchy.SystemDefined)[0];
                 List<Item> children = item.GetChildren();
                 List<Item> Recorder_items = new List<Item>();
                 foreach (Item recorder in children)
@@ -328,8 +321,7 @@ namespace VPlusMilestoneImp
                         cameraNames[tmpItem.FQID.ObjectId.ToString()] = tmpItem.Name;
                         if (tmpItem.HasRelated== HasRelated.Yes )
                         {
-                            List<Item> RelatedItems = new List<Item>();
-                            RelatedItems = tmpItem.GetRelated();
+                            List<Item> RelatedItems = tmpItem.GetRelated();
                             foreach (Item relatedItem in RelatedItems)
                             {
                                 if (relatedItem.FQID.Kind == Kind.Microphone)
@@ -343,11 +335,10 @@ namespace VPlusMilestoneImp
                         if (tmpItem.HasChildren == HasChildren.Yes)
                         {
                             myCameraPresets = new Dictionary<string, KeyValuePair<string, FQID>>();
-                            List<Item> Cam_child= new List<Item>();
-                            Cam_child =tmpItem.GetChildren();
+                            List<Item> Cam_child = tmpItem.GetChildren();
                             foreach (Item preset in Cam_child)
                             {
-                                string presetnumber = preset.FQID.ObjectIdString.ToString();
+                                string presetnumber = preset.FQID.ObjectIdString;
                                 KeyValuePair<string, FQID> mypreset = new KeyValuePair<string, FQID>(preset.Name, preset.FQID);
                                 // Presets are keyed by ObjectIdString. Two presets with the same
                                 // ID make Add throw.
