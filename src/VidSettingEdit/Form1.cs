@@ -58,14 +58,14 @@ namespace VidSettingEdit
                 {
                     // Only the first .nam file found is used; its matching .ini supplies the
                     // language code.
-                    string iniName1 = nams[0].Replace(".nam", ".ini");
-                    if (!File.Exists(iniName1))
+                    string iniName = nams[0].Replace(".nam", ".ini");
+                    if (!File.Exists(iniName))
                     {
-                        MessageBox.Show("File not found: " + iniName1);
+                        MessageBox.Show("File not found: " + iniName);
                         return;
                     }
 
-                    Dictionary<string, string> iniMap = IniFile.ReadIni(iniName1);
+                    Dictionary<string, string> iniMap = IniFile.ReadIni(iniName);
                     // The indexer throws KeyNotFoundException if the .ini has no Language entry.
                     string langCode = iniMap["Language"];
                     // The language-specific file is chosen only when it is present; otherwise the
@@ -166,9 +166,9 @@ namespace VidSettingEdit
                 }
             }
 
-            dgvSettings.DefaultCellStyle.Font = new Font(dgvSettings.DefaultCellStyle.Font.FontFamily, (float)myFontSize);
-            lblDescr.Font = new Font(lblDescr.Font.FontFamily, (float)myFontSize);
-            rtxtDes.Font = new Font(rtxtDes.Font.FontFamily, (float)myFontSize);
+            dgvSettings.DefaultCellStyle.Font = new Font(dgvSettings.DefaultCellStyle.Font.FontFamily, myFontSize);
+            lblDescr.Font = new Font(lblDescr.Font.FontFamily, myFontSize);
+            rtxtDes.Font = new Font(rtxtDes.Font.FontFamily, myFontSize);
             LoadEntries();
             // btnsEntriesAdded keeps the button column from being added more than once.
             if (!btnsEntriesAdded)
